@@ -23,5 +23,10 @@ namespace Sage.Business.Reporting {
         ///    Represents the enum member Unknown
         /// </summary>
         Unknown = 3,
+        
+        /// <summary>
+        ///    Represents the enum member BestChance
+        /// </summary>
+        BestChance = 4,
     }
 }
