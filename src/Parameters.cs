@@ -61,9 +61,9 @@ namespace Sage.Business.Reporting
 		public bool GetNeedsCurrentValue( int index )
 		{
 			ParameterField param = GetParameter( index, "Reporting-GetNeedsCurrentValue" );
-			// Any usage other than ParameterIsCurrentValue counts as needing a value, so the
-			// answer is true unless the current value is exactly that usage.
-			return (ParameterFieldUsage)param.Usage != ParameterFieldUsage.ParameterIsCurrentValue; 
+			// Usage is a bit set, as in GetInUse: a value is needed until the ParameterIsCurrentValue
+			// bit is on, whatever other bits are set.
+			return ((ParameterFieldUsage)param.Usage & ParameterFieldUsage.ParameterIsCurrentValue) != ParameterFieldUsage.ParameterIsCurrentValue; 
 		}
 
 		/// <summary>
