@@ -28,6 +28,7 @@ namespace CrystalDecisions.Windows.Forms
 			{
 				_reportSource = value;
 				Text = ((ReportModel)value)?.Render().Replace("\n", "\r\n");
+				Select(0, 0);
 			}
 		}
 	}
