@@ -188,12 +188,9 @@ namespace Sage.Business.Reporting.Tests
 		[InlineData(null, true, Sage.Data.DescriptionModeEnum.Standard)]
 		public void DescriptionModeComesFromTsDesignModeOrItsDefault(string designMode, bool sql, Sage.Data.DescriptionModeEnum expected)
 		{
+			WriteSqlInstance();
 			Report report = Load(designMode, sql ? "SQL" : "Pervasive");
-			if (sql)
-			{
-				WriteSqlInstance();
-				report.Configure(DataFolder, "jdoe", "pw");
-			}
+			report.Configure(DataFolder, "jdoe", "pw");
 
 			Assert.Equal(designMode == null ? Sage.Data.DescriptionModeEnum.Unknown : expected, report.DescriptionMode);
 			Assert.Equal(expected, report.GetDescriptionMode(true));

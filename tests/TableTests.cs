@@ -26,6 +26,16 @@ namespace Sage.Business.Reporting.Tests
 		}
 
 		[Theory]
+		[InlineData("Timberline Data Source", 3)]
+		[InlineData("Timberline SM Data", 3)]
+		[InlineData("Timberline SQL Data", 3)]
+		[InlineData("timberline data source", 0)]
+		public void OnlyTablesOnTheProductsDataSourcesAreTimberlineTables(string server, int count)
+		{
+			Assert.Equal(count, new TimberlineTableCollection(Load(server: server).Documents).Count);
+		}
+
+		[Theory]
 		[InlineData(DescriptionModeEnum.Standard, "AP_VENDOR__MASTER", "AP", "VENDOR", "MASTER")]
 		[InlineData(DescriptionModeEnum.Dictionary, "VENDOR_AP_MASTER_2", "AP", "VENDOR", "MASTER_2")]
 		public void TableNamesSplitIntoTheirPartsAndJoinAgain(DescriptionModeEnum mode, string table, string fileType, string fileName, string recordType)
