@@ -659,8 +659,8 @@ namespace Sage.Business.Reporting
 		}
 
 		/// <summary>
-		/// Unlike Configure, the tsReportType text is compared here without removing quotes. Server
-		/// and database are passed empty with connection type Unknown, so tables get only the
+		/// As in Configure, the tsReportType text is compared in any case, double quotes removed.
+		/// Server and database are passed empty with connection type Unknown, so tables get only the
 		/// session credentials and keep their names. IsDataConfigured stays false if anything
 		/// throws.
 		/// </summary>
@@ -669,7 +669,7 @@ namespace Sage.Business.Reporting
 			_bDataConfigured = false;
 
 			string sType = Formulas.GetFormulaText("tsReportType");
-			if (sType != null && sType.ToLower() == "sql")
+			if (sType != null && sType.Replace("\"", "").ToLower() == "sql")
 			{
 				Sage.Data.CRE.CRESession oCRESession = GetSession();
 				if (oCRESession != null)

@@ -139,7 +139,8 @@ namespace Sage.Business.Reporting.Tests
 		{
 			WorkingSet workingSet = new WorkingSet();
 			workingSet.SetValue(Constants.Session, new CRESession { UserName = "session-user", Password = "session-pw" }, WorkingSetScope.ThreadLocal);
-			Report report = Load("SDesc", "SQL");
+			Report report = Load();
+			report.Formulas.SetFormulaText("tsReportType", "\"SQL\"");
 
 			report.ConfigureDatabase();
 
