@@ -13,6 +13,20 @@ namespace Example
 	{
 		private static int Main(string[] args)
 		{
+			try
+			{
+				return Run(args);
+			}
+			catch (Exception e) when (e is ReportException || e is ApplicationException)
+			{
+				// The library refused what it was given.
+				Console.Error.WriteLine(e.Message);
+				return 1;
+			}
+		}
+
+		private static int Run(string[] args)
+		{
 			bool preview = args.Contains("--preview");
 			args = args.Where(a => a != "--preview").ToArray();
 			if (args.Length < 5)
