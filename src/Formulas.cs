@@ -62,10 +62,8 @@ namespace Sage.Business.Reporting
 			{
 				return null;
 			}
-			// Every single quote is stripped from the returned text, not just enclosing ones, so a
-			// formula containing a quoted string literal comes back altered and cannot be written
-			// back unchanged.
-			return ffield.Text.Replace("'", "");
+			// The text comes back as it stands, quotes included, so it can be written back unchanged.
+			return ffield.Text;
 		}
 
 		/// <summary>

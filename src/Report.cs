@@ -243,7 +243,7 @@ namespace Sage.Business.Reporting
 			}
 
 			string sType = Formulas.GetFormulaText("tsReportType");
-			bool bReportTypeSQLFormula = (sType != null && sType.Replace("\"", "").ToLower() == "sql");
+			bool bReportTypeSQLFormula = (sType != null && sType.Replace("\"", "").Replace("'", "").ToLower() == "sql");
 
 
 			// need the report to have the table location information otherwise we can not check the driver.
@@ -659,7 +659,7 @@ namespace Sage.Business.Reporting
 		}
 
 		/// <summary>
-		/// As in Configure, the tsReportType text is compared in any case, double quotes removed.
+		/// As in Configure, the tsReportType text is compared in any case, quotes removed.
 		/// Server and database are passed empty with connection type Unknown, so tables get only the
 		/// session credentials and keep their names. IsDataConfigured stays false if anything
 		/// throws.
@@ -669,7 +669,7 @@ namespace Sage.Business.Reporting
 			_bDataConfigured = false;
 
 			string sType = Formulas.GetFormulaText("tsReportType");
-			if (sType != null && sType.Replace("\"", "").ToLower() == "sql")
+			if (sType != null && sType.Replace("\"", "").Replace("'", "").ToLower() == "sql")
 			{
 				Sage.Data.CRE.CRESession oCRESession = GetSession();
 				if (oCRESession != null)
@@ -705,7 +705,7 @@ namespace Sage.Business.Reporting
 			string s = Formulas.GetFormulaText("tsAskFile");
 			while (!string.IsNullOrEmpty(s))
 			{
-				if (s[0] == '"')
+				if (s[0] == '"' || s[0] == '\'')
 				{
 					s = s.Substring(1);
 				}

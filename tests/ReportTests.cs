@@ -61,7 +61,7 @@ namespace Sage.Business.Reporting.Tests
 
 			Assert.Equal(8, formulas.GetFormulaCount());
 			Assert.Equal("tsDesignMode", formulas.GetFormulaName(0));
-			Assert.Equal("Pervasive", formulas.GetFormulaText("tsReportType"));
+			Assert.Equal("'Pervasive'", formulas.GetFormulaText("tsReportType"));
 			Assert.Null(formulas.GetFormulaText("tsMissing"));
 
 			formulas.SetFormulaText("tsApp", "\"JC\"");

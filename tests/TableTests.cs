@@ -89,6 +89,8 @@ namespace Sage.Business.Reporting.Tests
 
 			LoadReport("<Formula Name='tsAskFile'>\"\"</Formula>").GetAskFileList(out files);
 			Assert.Null(files);
+			LoadReport("<Formula Name='tsAskFile'>'ap(Vendor)'</Formula>").GetAskFileList(out files);
+			Assert.Equal(new[] { "ap(Vendor)" }, files);
 		}
 
 		[Fact]
