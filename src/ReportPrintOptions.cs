@@ -63,12 +63,12 @@ namespace Sage.Business.Reporting
 		/// <param name="right">Desired right margin length</param>
 		public void SetPageMargins( double top, double bottom, double left, double right )
 		{
-			// Casting truncates toward zero, so fractions of a twip are dropped: 0.3337 inch
-			// becomes 480 twips, which reads back as about 0.3333.
-			int twiptop = (int)(top * i_2_twip);
-			int twipbottom = (int)(bottom * i_2_twip);
-			int twipleft = (int)(left * i_2_twip);
-			int twipright = (int)(right * i_2_twip);
+			// Each margin is rounded to the nearest twip, so 0.7 inch is 1008 twips, although
+			// 0.7 * 1440 lands just below 1008 in floating point.
+			int twiptop = (int)System.Math.Round(top * i_2_twip);
+			int twipbottom = (int)System.Math.Round(bottom * i_2_twip);
+			int twipleft = (int)System.Math.Round(left * i_2_twip);
+			int twipright = (int)System.Math.Round(right * i_2_twip);
            
 			// The controller takes the margins in left, right, top, bottom order, unlike this
 			// method's top, bottom, left, right.
