@@ -73,7 +73,7 @@ namespace Sage.Business.Reporting
         {
             // The process id plus a static counter keeps names distinct across processes and
             // instances, e.g. Timberline_Temp_4120_0, then Timberline_Temp_4120_1.
-            _dsnName = String.Format("Timberline_Temp_{0}_{1}", System.Diagnostics.Process.GetCurrentProcess().Id, s_nIndex++);
+            _dsnName = String.Format("Timberline_Temp_{0}_{1}", System.Diagnostics.Process.GetCurrentProcess().Id, System.Threading.Interlocked.Increment(ref s_nIndex) - 1);
             _dsnEntry = null;
             _dbqData = new DbqCrystalData();
             _dbq = null;
