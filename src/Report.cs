@@ -184,7 +184,9 @@ namespace Sage.Business.Reporting
 		{
 			bool bRet = false;
 			// InitEvent runs during _doc.Load and is what sets _rasDoc, the collections and
-			// _bLoaded. The handler therefore has to be attached before Load.
+			// _bLoaded. The handler therefore has to be attached before Load, and only once however
+			// often Load is called.
+			_doc.InitReport -= new EventHandler(InitEvent);
 			_doc.InitReport += new EventHandler(InitEvent);
 			_bLoaded = false;
 			try
