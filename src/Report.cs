@@ -1446,6 +1446,7 @@ namespace Sage.Business.Reporting
 			ReportViewer rv = new ReportViewer(_rasDoc);
 			rv.crystalReportViewer1.ReportSource = _rasDoc.ReportSource;
 			rv.ShowDialog();
+			rv.Dispose();
 		}
 
 		#region -- SQL Related Functions --
