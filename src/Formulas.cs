@@ -24,7 +24,7 @@ namespace Sage.Business.Reporting
 			_parent = parent;
 			// The formula field collection is read once here, so the count, index and name lookups
 			// all work against this one collection for the life of the object.
-			_formulaFields = (Fields) _parent.DataDefinition.FormulaFields;
+			_formulaFields = _parent.DataDefinition.FormulaFields;
 		}
 
 		/// <summary>

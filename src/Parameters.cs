@@ -49,7 +49,7 @@ namespace Sage.Business.Reporting
 		internal Parameters( ISCDReportClientDocument report ) : base()
 		{                          
 			_parent = report;
-			_parameterFields = (Fields)_parent.DataDefinition.ParameterFields;
+			_parameterFields = _parent.DataDefinition.ParameterFields;
                
 		}
 		 

@@ -88,7 +88,7 @@ namespace Sage.Business.Reporting
 			// ModifyPrintOptions.
 			_parent.PrintOutputController.ModifyPrinterName( name );
 
-			PrintOptions printOutputOptions = ((PrintOptions)_parent.PrintOutputController.GetPrintOptions()).Clone( true );                                             
+			PrintOptions printOutputOptions = _parent.PrintOutputController.GetPrintOptions().Clone( true );                                             
 			printOutputOptions.DriverName = driver;       
 			printOutputOptions.PortName = port;
 			printOutputOptions.PrinterName = name;
