@@ -479,11 +479,11 @@ namespace Sage.Business.Reporting
         /// <param name="value">Discrete value to set</param>
         public void SetParameterValue(int index, object value)
         {
-            ParameterFieldController _controller = _parent.DataDefController.ParameterFieldController; 
+            ParameterFieldController controller = _parent.DataDefController.ParameterFieldController; 
             // The empty string is the first argument passed to SetCurrentValue; the parameter is
             // found by name, so it is resolved again from the name even though the index was
             // given.
-            _controller.SetCurrentValue("", GetDiscreteParameter(index, "Reporting-SetParameterValue").Name, value );
+            controller.SetCurrentValue("", GetDiscreteParameter(index, "Reporting-SetParameterValue").Name, value );
         }
 
 		/// <summary>
@@ -546,8 +546,8 @@ namespace Sage.Business.Reporting
 			}
 			try
 			{
-                ParameterFieldController _controller = _parent.DataDefController.ParameterFieldController;         
-				_controller.SetCurrentValue( "" , param.Name, rangeValue );
+                ParameterFieldController controller = _parent.DataDefController.ParameterFieldController;         
+				controller.SetCurrentValue( "" , param.Name, rangeValue );
 			}
 			catch( Exception e )
 			{
