@@ -511,8 +511,8 @@ namespace Sage.Business.Reporting
 			// A fresh range value is built rather than editing the current one, so the bounds
 			// below fully replace whatever range was set before.
 			ParameterFieldRangeValue rangeValue = new ParameterFieldRangeValueClass();
-			rangeValue. BeginValue = start;
-			rangeValue. EndValue = end;
+			rangeValue.BeginValue = start;
+			rangeValue.EndValue = end;
 
 			//Set the Lower and Upper Bound types based on whether Lower and Upper bounds are set
 			if(start == null)

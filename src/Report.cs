@@ -1382,7 +1382,7 @@ namespace Sage.Business.Reporting
 		/// </summary>
 		public static string SetTableName(string fileExtPart, string fileNamePart, string recTypePart, Sage.Data.DescriptionModeEnum descMode)
 		{
-			System.Text.StringBuilder sb = new System.Text.StringBuilder(""); ;
+			System.Text.StringBuilder sb = new System.Text.StringBuilder("");
 
 			switch (descMode)
 			{
