@@ -103,7 +103,7 @@ namespace Sage.Business.Reporting
                 StringBuilder msg = new StringBuilder(512);
                 SQL_INSTALLER_ERROR_CODE error = (SQL_INSTALLER_ERROR_CODE)0;
                 Int32 nLength = 0;
-                SQL_RETURN_CODE result = SQLInstallerError(1, ref error, msg, msg.Capacity, ref nLength);
+                SQLInstallerError(1, ref error, msg, msg.Capacity, ref nLength);
                 // Clearing the entry stops Dispose from removing a source that was never added,
                 // and allows a retry.
                 _dsnEntry = null;
@@ -127,7 +127,7 @@ namespace Sage.Business.Reporting
                 StringBuilder msg = new StringBuilder(512);
                 SQL_INSTALLER_ERROR_CODE error = (SQL_INSTALLER_ERROR_CODE)0;
                 Int32 nLength = 0;
-                SQL_RETURN_CODE result = SQLInstallerError(1, ref error, msg, msg.Capacity, ref nLength);
+                SQLInstallerError(1, ref error, msg, msg.Capacity, ref nLength);
                 _dsnEntry = null;
                 throw new ApplicationException("TimberlineTempDSN.ConfigureSQL failed on SQLConfigDataSource, rc = " + error + ": " + msg);
             }
