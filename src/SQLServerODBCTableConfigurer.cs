@@ -187,13 +187,13 @@ namespace Sage.Business.Reporting
 
 			// HACK: This is a Business Specific hack that trys to set the scope
 			// by reading an r4w formula
-			var lTmp = new List<FormulaFieldDefinition>();
+			var formulaFields = new List<FormulaFieldDefinition>();
 			// Copied into a list so LINQ can search the formula collection.
 			foreach (FormulaFieldDefinition f in this.ReportDocument.DataDefinition.FormulaFields)
 			{
-				lTmp.Add(f);
+				formulaFields.Add(f);
 			}
-			FormulaFieldDefinition desc = (lTmp == null) ? null : lTmp
+			FormulaFieldDefinition desc = formulaFields
 						.Where(f => f.Name.ToLower() == "tsdesignmode")
 						.FirstOrDefault();
 
